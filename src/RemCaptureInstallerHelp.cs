@@ -3,6 +3,7 @@ using System;
 namespace RemCaptureInstallerHelp
 {
     #region Error-handling class
+    [Serializable]
     public class RemCaptureInstallerException: System.Configuration.Install.InstallException, System.Runtime.Serialization.ISerializable
     {
         public RemCaptureInstallerException(): base()
@@ -13,16 +14,16 @@ namespace RemCaptureInstallerHelp
         /// Shows the message in a dialog as soon as the exception is constructed, before it is
         /// thrown.
         /// </summary>
-        public RemCaptureInstallerException(string message)
+        public RemCaptureInstallerException(string message): base(message)
         {
             System.Windows.Forms.MessageBox.Show(message, "Remote Capture 2.1");
         }
 
-        public RemCaptureInstallerException(string message, Exception inner)
+        public RemCaptureInstallerException(string message, Exception inner): base(message, inner)
         {
         }
 
-        protected RemCaptureInstallerException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        protected RemCaptureInstallerException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context): base(info, context)
         {
         }
     }

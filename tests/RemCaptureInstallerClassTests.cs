@@ -78,5 +78,15 @@ namespace RemCaptureInstallerHelp.Tests
             installer.Uninstall(new Hashtable());
             installer.Uninstall(null);
         }
+
+        [Fact]
+        public void ExceptionKeepsItsMessageAcrossSerialization()
+        {
+            var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            var stream = new MemoryStream();
+            formatter.Serialize(stream, new RemCaptureInstallerException("Setup cannot go on.", new Exception()));
+            stream.Position = 0;
+            Assert.Equal("Setup cannot go on.", ((Exception)formatter.Deserialize(stream)).Message);
+        }
     }
 }
